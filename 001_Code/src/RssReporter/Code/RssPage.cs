@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Web.UI;
+using System.Configuration;
+using mibeDex.RssReporter;
+
+namespace RssReporter.Code
+    {
+    public class RssPage : System.Web.UI.Page
+        {
+        #region Methods
+        public RssPage()
+            {
+            }
+
+        protected override void OnLoadComplete(EventArgs e)
+            {
+            String strList = "";
+            String strXslt = "";
+
+            base.OnLoadComplete(e);
+
+            InternalSettings.WebRootFolder = Server.MapPath("~/");
+
+            String strWholePath = Request.Url.AbsoluteUri;
+            String strRelativePath = "/" + Request.ServerVariables["PATH_TRANSLATED"].Replace(Request.ServerVariables["APPL_PHYSICAL_PATH"], "").Replace(@"\", @"/");
+            if (!String.IsNullOrEmpty(strWholePath))
+                {
+                InternalSettings.WebSiteRootUrl = strWholePath.Remove(strWholePath.IndexOf(strRelativePath));
+                }
+
+            strXslt = ConfigurationManager.AppSettings["RssXslt"];
+            if (!String.IsNullOrEmpty(strXslt))
+                InternalSettings.RssStylesheet = strXslt;
+            else
+                {
+                if (Request.Url != null && Request.Url.AbsoluteUri.IndexOf(Request.Url.PathAndQuery) >= 0)
+                    InternalSettings.RssStylesheet = InternalSettings.WebSiteRootUrl + @"/Feed/rss.xsl";
+                }
+
+            strList = ConfigurationManager.AppSettings["RssCss"];
+            if (!String.IsNullOrEmpty(strList))
+                InternalSettings.RssCss = strList;
+            else
+                {
+                if (Request.Url != null && Request.Url.AbsoluteUri.IndexOf(Request.Url.PathAndQuery) >= 0)
+                    InternalSettings.RssCss = InternalSettings.WebSiteRootUrl + @"/Feed/rss.css";
+                }
+
+            String strDBInfoFeed = ConfigurationManager.AppSettings["ChartedDatabaseInfoFeed"];
+            if (mibeDex.RssReporter.Utils.CompareHelper.Compare(strDBInfoFeed, "false") == 0)
+                InternalSettings.IEStyleDatabaseInfoFeed = false;
+            else
+                InternalSettings.IEStyleDatabaseInfoFeed = true;                
+
+            try
+                {
+                InternalSettings.RssItemGuidAttribute = Byte.Parse(ConfigurationManager.AppSettings["RssItemGuidAttribute"]);
+                }
+            catch (Exception)
+                {
+                InternalSettings.RssItemGuidAttribute = 0;
+                }
+            }
+        #endregion
+        }
+    }
