@@ -70,7 +70,7 @@ namespace RssReporter.Configure
 
                 if (File.Exists(rssReportPagePath))
                 {
-                    rssReportPage = new FileStream(rssReportPagePath, FileMode.Open, FileAccess.Write);
+                    rssReportPage = new FileStream(rssReportPagePath, FileMode.Truncate, FileAccess.Write);
                     sw = new StreamWriter(rssReportPage);
                     sw.WriteLine("<html>");
                     sw.WriteLine("<head>");
@@ -108,12 +108,12 @@ namespace RssReporter.Configure
 
             if (string.IsNullOrEmpty(targetSite))
             {
-                new InstallException("IIS site name has not been specified");
+                throw new InstallException("IIS site name has not been specified");
             }
 
             if (string.IsNullOrEmpty(targetVDir))
             {
-                new InstallException("RSS Reporter virtual directory has not been specified");
+                throw new InstallException("RSS Reporter virtual directory has not been specified");
             }
 
             // Strips a leading "/LM/", so "/LM/W3SVC/1" becomes "W3SVC/1" before ROOT is appended.
