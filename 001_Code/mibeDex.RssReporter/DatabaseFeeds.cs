@@ -77,7 +77,7 @@ namespace mibeDex.RssReporter
                         description.Append(HttpUtility.HtmlEncode(Convert.ToString(reader.GetValue(i))));
                         }
                     RssItem item = NewItem(Convert.ToString(reader.GetValue(titleIndex)), description.ToString(), DateTime.Now, items.Count.ToString());
-                    if (linkIndex >= 0)
+                    if (linkIndex >= 0 && !reader.IsDBNull(linkIndex))
                         item.Link = Convert.ToString(reader.GetValue(linkIndex));
                     items.Add(item);
                     }

@@ -64,7 +64,7 @@ namespace mibeDex.RssReporter
                 }
             catch (Exception ex)
                 {
-                throw new ReporterException("The SQL Server " + server.InstanceName + " can't be reached: " + ex.Message);
+                throw new ReporterException("The SQL Server " + server.InstanceName + " can't be reached: " + SQLServer.ErrorMessage(ex));
                 }
             }
 
@@ -104,7 +104,7 @@ namespace mibeDex.RssReporter
             catch (Exception ex)
                 {
                 items.Clear();
-                items.Add(NewItem(ex.Message, HttpUtility.HtmlEncode(ex.Message), DateTime.Now, "error"));
+                items.Add(NewItem(SQLServer.ErrorMessage(ex), HttpUtility.HtmlEncode(SQLServer.ErrorMessage(ex)), DateTime.Now, "error"));
                 }
 
             MemoryStream stream = new MemoryStream();

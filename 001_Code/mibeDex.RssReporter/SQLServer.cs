@@ -78,6 +78,12 @@ namespace mibeDex.RssReporter
             return connection;
             }
 
+        //The first line of an error, as Mono's SqlClient repeats SQL Server's message
+        internal static String ErrorMessage(Exception ex)
+            {
+            return ex.Message.Split('\n')[0].Trim();
+            }
+
         //Reads the server's databases; a server that can't be reached is marked offline and has none
         internal void ReadDatabases()
             {

@@ -60,7 +60,7 @@ namespace mibeDex.RssReporter
                 }
             catch (Exception ex)
                 {
-                throw new ReporterException("Failed to connect to the SQL Server instance " + server.InstanceName + ": " + ex.Message);
+                throw new ReporterException("Failed to connect to the SQL Server instance " + server.InstanceName + ": " + SQLServer.ErrorMessage(ex));
                 }
             SqlServerContainer.SQLServers.Add(server);
             JobServer jobServer = new JobServer(server);

@@ -1,0 +1,7 @@
+// Controls of ucAssemblyVersion.ascx that its code-behind uses.
+using System.Web.UI.WebControls;
+
+public partial class ucAssemblyVersion
+{
+    protected Label lblVersion;
+}
