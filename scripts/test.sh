@@ -6,6 +6,6 @@ cd "$(dirname "$0")/.."
 bash scripts/build.sh
 bash scripts/serve.sh > "${TMPDIR:-/tmp}/rssreporter-serve.log" 2>&1 &
 server=$!
-trap 'kill $server; wait $server' EXIT
+trap 'kill $server; wait $server || true' EXIT
 for i in $(seq 60); do (echo > /dev/tcp/127.0.0.1/8080) 2>/dev/null && break; sleep 1; done
 dotnet test --no-build tests/Tests.csproj
