@@ -103,8 +103,9 @@ namespace mibeDex.RssReporter
                 }
             catch (Exception ex)
                 {
+                String message = SQLServer.ErrorMessage(ex);
                 items.Clear();
-                items.Add(NewItem(SQLServer.ErrorMessage(ex), HttpUtility.HtmlEncode(SQLServer.ErrorMessage(ex)), DateTime.Now, "error"));
+                items.Add(NewItem(message, HttpUtility.HtmlEncode(message), DateTime.Now, "error"));
                 }
 
             MemoryStream stream = new MemoryStream();
