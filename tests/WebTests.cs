@@ -90,7 +90,13 @@ public class WebTests
     public void J2_SignInChangesPasswordAndRefusesWrongOnes()
     {
         string name = "sign" + Guid.NewGuid();
-        Register(name);
+        string userId = Register(name).UserId;
+        foreach (string page in new[] { "SqlServerManager.aspx?", "JobFeedManager.aspx?", "QueryFeedManager.aspx?action=new&", "DatabaseInfoFeedManager.aspx?action=new&", "ProfileWorker.aspx?action=ftlogin&" })
+        {
+            Browser stranger = new Browser();
+            stranger.Get(page + "userid=" + userId);
+            Assert.Equal("/UserAdmin.aspx", stranger.Url.AbsolutePath);
+        }
         Browser browser = new Browser();
         Func<string, string, string> signIn = (password, newPassword) =>
         {

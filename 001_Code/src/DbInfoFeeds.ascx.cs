@@ -44,7 +44,7 @@ public partial class DbInfoFeeds : System.Web.UI.UserControl
         cell.VerticalAlign = VerticalAlign.Middle;
         cell.HorizontalAlign = HorizontalAlign.Center;
         cell.Text = "<a href = '" + ResolveUrl("DatabaseInfoFeedManager.aspx") + "?action=" + action +
-                   "&userid=" + userId + "&serverid=" + sqlServerId + "&dbid=" + feed.DatabaseId + "'>" +
+                   "&userid=" + userId + "&serverid=" + HttpUtility.UrlEncode(sqlServerId) + "&dbid=" + feed.DatabaseId + "'>" +
                    urlLabel + "</a>";
         row.Cells.Add(cell);
     }

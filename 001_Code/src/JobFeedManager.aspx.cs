@@ -234,7 +234,7 @@ public class JobFeedManager : RssPage
         userId = Request.QueryString["userid"];
         sqlServerId = Request.QueryString["serverid"];
         if (SessionHelper.GetUser() == null)
-            //Load the settings based on the specified user id
+            //Without a signed-in user, InitSession sends the visitor to sign in
             SessionHelper.InitSession(userId);
 
         SessionHelper.SaveSqlServerId(sqlServerId);

@@ -29,11 +29,11 @@ public partial class Profile : System.Web.UI.MasterPage
 
         if (!String.IsNullOrEmpty(user.FullName))
         {
-            lblUser.Text = "Welcome " + user.FullName;
+            lblUser.Text = "Welcome " + HttpUtility.HtmlEncode(user.FullName);
         }
         else
         {
-            lblUser.Text = "Welcome " + user.UserName;
+            lblUser.Text = "Welcome " + HttpUtility.HtmlEncode(user.UserName);
         }
         if (!String.IsNullOrEmpty(sqlServerId))
         {

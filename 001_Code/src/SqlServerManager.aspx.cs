@@ -45,8 +45,9 @@ public class SqlServerManager : RssPage
             Response.Redirect("UserAdmin.aspx");
         
         if (SessionHelper.GetUser() == null)
-            //Load the settings based on the specified user id
+            //Without a signed-in user, InitSession sends the visitor to sign in
             SessionHelper.InitSession(userId);
+        userId = SessionHelper.GetUser().UserId;
 
         SessionHelper.SaveSelectedTabIndex(-1);
         SessionHelper.SaveSqlServerId(null);

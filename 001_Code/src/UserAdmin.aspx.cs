@@ -84,7 +84,10 @@ public class UserAdmin : RssPage
 
         //Start user admin publishing
         if (user != null)
+            {
+            SessionHelper.SaveUser(user);
             Response.Redirect("ProfileWorker.aspx?action=ftlogin&userid=" + user.UserId);
+            }
         }
     #endregion
     }

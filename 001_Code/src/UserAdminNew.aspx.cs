@@ -60,6 +60,7 @@ public partial class UserAdminNew : RssPage
         }
         if (user != null)
         {
+            SessionHelper.SaveUser(user);
             Response.Redirect("ProfileWorker.aspx?action=ftlogin&userid=" + user.UserId);
         }
     }

@@ -23,7 +23,7 @@ namespace RssReporter.Code
             InternalSettings.WebRootFolder = Server.MapPath("~/");
 
             String strWholePath = Request.Url.AbsoluteUri;
-            String strRelativePath = "/" + Request.ServerVariables["PATH_TRANSLATED"].Replace(Request.ServerVariables["APPL_PHYSICAL_PATH"], "").Replace(@"\", @"/");
+            String strRelativePath = Request.Url.AbsolutePath.Substring(Request.ApplicationPath.TrimEnd('/').Length);
             if (!String.IsNullOrEmpty(strWholePath))
                 {
                 InternalSettings.WebSiteRootUrl = strWholePath.Remove(strWholePath.IndexOf(strRelativePath));

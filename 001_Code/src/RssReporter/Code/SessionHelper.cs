@@ -84,6 +84,9 @@ namespace RssReporter.Code
             UserProfile uProfile = null;
 
             if (String.IsNullOrEmpty(userId)) return;
+            //Only the user who signed in on this session is loaded
+            if (GetUser() == null || mibeDex.RssReporter.Utils.CompareHelper.Compare(GetUser().UserId, userId) != 0)
+                HttpContext.Current.Response.Redirect("UserAdmin.aspx");
             reporterManager = new ReporterManager(true);
             user = reporterManager.GetUserById(userId);
             if (user != null)
