@@ -15,7 +15,7 @@ namespace RssReporter.Code
 
         protected override void OnLoadComplete(EventArgs e)
             {
-            String strList = "";
+            String strCss = "";
             String strXslt = "";
 
             base.OnLoadComplete(e);
@@ -38,9 +38,9 @@ namespace RssReporter.Code
                     InternalSettings.RssStylesheet = InternalSettings.WebSiteRootUrl + @"/Feed/rss.xsl";
                 }
 
-            strList = ConfigurationManager.AppSettings["RssCss"];
-            if (!String.IsNullOrEmpty(strList))
-                InternalSettings.RssCss = strList;
+            strCss = ConfigurationManager.AppSettings["RssCss"];
+            if (!String.IsNullOrEmpty(strCss))
+                InternalSettings.RssCss = strCss;
             else
                 {
                 if (Request.Url != null && Request.Url.AbsoluteUri.IndexOf(Request.Url.PathAndQuery) >= 0)
