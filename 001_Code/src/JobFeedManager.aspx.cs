@@ -157,26 +157,22 @@ public class JobFeedManager : RssPage
     private String ValidateEntry()
         {
         String strError = "";
-        Boolean bIsValid = true;
         Byte flag = 0;
 
         flag = GetFlag(lstStatusType);
         if (flag == 0)
             {
-            bIsValid = false;
             strError += "- Missing status; at least one job status is required.<br/>";
             }
 
         flag = GetFlag(lstScheduleType);
         if (flag == 0)
             {
-            bIsValid = false;
             strError += "- Missing schedule; at least one schedule type is required.<br/>";
             }
 
         if (lstNamingRule.SelectedIndex != 0 && txtNamingPattern.Text.Trim() == "")
             {
-            bIsValid = false;
             strError += "- Missing the naming criteria.<br/>";
             }
 
@@ -185,13 +181,11 @@ public class JobFeedManager : RssPage
             byte numHist = Convert.ToByte(txtMaxHistRec.Text);
             if (numHist < 0 || numHist > 99)
                 {
-                bIsValid = false;
                 strError += "- Invalid number of history; specify a number between 1 and 99.<br/>";
                 }
             }
         catch (Exception)
             {
-            bIsValid = false;
             strError += "- Invalid number of historical records; specify a number between 1 and 99.<br/>";
             }
 
