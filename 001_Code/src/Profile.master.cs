@@ -14,9 +14,8 @@ public partial class Profile : System.Web.UI.MasterPage
 {
     protected void Page_Load(object sender, EventArgs e)
     {
-        UserProfile uProfile = null;
         User user = SessionHelper.GetUser();
-        uProfile = SessionHelper.GetUserProfile();
+        UserProfile uProfile = SessionHelper.GetUserProfile();
         string sqlServerId = SessionHelper.GetSqlServerId();
         if (user == null || uProfile == null)
         {
