@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
-// The jobs J1-J11 over HTTP against the site that scripts/test.sh starts on http://127.0.0.1:8080/.
+// The site's pages over HTTP against the site that scripts/test.sh starts on http://127.0.0.1:8080/.
 public class WebTests
 {
     const string M = "ctl00$cphMain$";
@@ -75,7 +75,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J1_RegisterLandsOnAddServerAndRefusesBadEntries()
+    public void RegisterLandsOnAddServerAndRefusesBadEntries()
     {
         string name = "new" + Guid.NewGuid();
         Assert.Contains("SqlServerManager.aspx", Register(name).Url.ToString());
@@ -87,7 +87,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J2_SignInChangesPasswordAndRefusesWrongOnes()
+    public void SignInChangesPasswordAndRefusesWrongOnes()
     {
         string name = "sign" + Guid.NewGuid();
         string userId = Register(name).UserId;
@@ -113,7 +113,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J3_J4_AddServerListsItInTheMasterPage()
+    public void AddServerListsItInTheMasterPage()
     {
         Browser browser = Register("add" + Guid.NewGuid());
         Assert.Contains("Missing SQL Server instance", AddServer(browser, "", "rss", "rss"));
@@ -127,7 +127,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J5_DisplayAndRemoveServer()
+    public void DisplayAndRemoveServer()
     {
         Browser browser = WithServer();
         browser.Get("ProfileWorker.aspx?action=display&userid=" + browser.UserId + "&serverid=" + browser.ServerId);
@@ -144,7 +144,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J6_J7_JobPreferencesAreSavedAlsoWhenSwitchingServer()
+    public void JobPreferencesAreSavedAlsoWhenSwitchingServer()
     {
         Browser browser = WithServer();
         Assert.Contains("at least one job status", browser.Post(null, JobFields("", "5", M + "btnSaveChanges", "Save")));
@@ -163,7 +163,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J8_J10_QueryFeedIsCreatedEditedServedAndDeleted()
+    public void QueryFeedIsCreatedEditedServedAndDeleted()
     {
         Browser browser = WithServer();
         browser.Get("QueryFeedManager.aspx?action=new&userid=" + browser.UserId + "&serverid=" + browser.ServerId);
@@ -182,7 +182,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J9_J10_DatabaseInfoFeedIsAddedServedAndDeleted()
+    public void DatabaseInfoFeedIsAddedServedAndDeleted()
     {
         Browser browser = WithServer();
         browser.Get("DatabaseInfoFeedManager.aspx?action=new&userid=" + browser.UserId + "&serverid=" + browser.ServerId);
@@ -195,7 +195,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J10_JobFeedsAreServedAsRss()
+    public void JobFeedsAreServedAsRss()
     {
         Browser browser = WithServer();
         foreach (string feed in browser.FeedLinks("(jobs|history)"))
@@ -208,7 +208,7 @@ public class WebTests
     }
 
     [Fact]
-    public void J11_FooterPagesAndVersion()
+    public void FooterPagesAndVersion()
     {
         Browser browser = new Browser();
         Assert.Matches("Version: \\d+\\.\\d+", browser.Get("UserAdmin.aspx"));
