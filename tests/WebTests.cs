@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
 
-// The site's pages over HTTP against the site that scripts/test.sh starts on http://127.0.0.1:8080/.
+// The site's pages over HTTP, on http://127.0.0.1:8080/ where scripts/test.sh starts the site.
 public class WebTests
 {
     const string M = "ctl00$cphMain$";
